@@ -36,15 +36,14 @@ namespace UnityEngine
         {
             if (obj == null) return;
             obj._destroyed = true;
-            GameObject go = obj as GameObject;
-            if (go != null)
+            if (obj is GameObject go)
             {
                 go.transform.SetParent(null);
                 foreach (Component c in go._components) c._destroyed = true;
                 foreach (Transform child in go.transform._children.ToArray()) Destroy(child.gameObject);
             }
-            else if (obj is Component)
-                ((Component)obj).gameObject._components.Remove((Component)obj);
+            else if (obj is Component component)
+                component.gameObject._components.Remove(component);
         }
 
         public static bool operator ==(Object a, Object b)
