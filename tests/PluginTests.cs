@@ -1,5 +1,4 @@
 using CaptainCombatDamage;
-using UnityEngine;
 using Xunit;
 
 // The plug-in and the engine keep their state in statics, as in the game, so tests run one at a time.
@@ -10,13 +9,14 @@ public class PluginTests
     [Fact]
     public void LoaderStartsPluginWithEverySettingBound()
     {
-        Plugin plugin = new GameObject("Loader").AddComponent<Plugin>();
-
-        Assert.Equal(14, plugin.Config.Count);
-        Assert.NotNull(Plugin.Log);
-        Assert.True(Plugin.UseBundle.Value);
-        Assert.Equal(1.2f, Plugin.Duration.Value);
-        Assert.Equal(2f, Plugin.StrongHitRatio.Value);
-        Assert.Equal(FxLevel.High, Plugin.FxLevelSetting.Value);
+        using (Host host = new Host())
+        {
+            Assert.Equal(14, host.Plugin.Config.Count);
+            Assert.NotNull(Plugin.Log);
+            Assert.True(Plugin.UseBundle.Value);
+            Assert.Equal(1.2f, Plugin.Duration.Value);
+            Assert.Equal(2f, Plugin.StrongHitRatio.Value);
+            Assert.Equal(FxLevel.High, Plugin.FxLevelSetting.Value);
+        }
     }
 }
