@@ -3,7 +3,9 @@
 // are real; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -258,12 +260,50 @@ namespace UnityEngine
         public void SetFloat(string property, float value) { _floats[property] = value; }
     }
 
+    /// <summary>
+    /// Reads the stand-in's own bundle listing: its header line, then a node a line, indented two
+    /// spaces a level, with the names of its components; unindented nodes are the prefabs and
+    /// lines starting with # are notes.
+    /// </summary>
     public sealed class AssetBundle : Object
     {
+        private const string Header = "stand-in asset bundle";
+        private readonly List<GameObject> _prefabs = new List<GameObject>();
+
         /// <summary>Null for bytes this stand-in can't read, as the engine answers.</summary>
-        public static AssetBundle LoadFromMemory(byte[] binary) { return null; }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public void Unload(bool unloadAllLoadedObjects) { Destroy(this); }
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            string[] lines = Encoding.UTF8.GetString(binary).Replace("\r", "").Split('\n');
+            if (lines[0] != Header) return null;
+            AssetBundle bundle = new AssetBundle();
+            List<Transform> path = new List<Transform>();
+            foreach (string line in lines.Skip(1))
+            {
+                string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0 || words[0].StartsWith("#")) continue;
+                int depth = (line.Length - line.TrimStart(' ').Length) / 2;
+                if (depth > path.Count) return null;
+                GameObject go = new GameObject(words[0]);
+                path.RemoveRange(depth, path.Count - depth);
+                if (depth == 0) bundle._prefabs.Add(go);
+                else go.transform.SetParent(path[depth - 1]);
+                path.Add(go.transform);
+                foreach (string component in words.Skip(1))
+                    if (component == "Animator") go.AddComponent<Animator>();
+                    else if (component == "Graphic") go.AddComponent<UI.Graphic>();
+                    else if (component == "TMP_Text") go.AddComponent<TMPro.TMP_Text>();
+                    else return null;
+            }
+            return bundle;
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object { return _prefabs.OfType<T>().ToArray(); }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) _prefabs.ForEach(Destroy);
+            Destroy(this);
+        }
     }
 
     public static class Mathf

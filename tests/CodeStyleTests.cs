@@ -14,7 +14,7 @@ public class CodeStyleTests
     [Fact]
     public void PlainHitArcsFadesRetiresAndIsReused()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             GameObject number = host.Hit(10);
             TMP_Text text = Host.Text(number);
@@ -43,7 +43,7 @@ public class CodeStyleTests
     [Fact]
     public void CritIsLabelledVividAmberBoldItalicAndRimmed()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             TMP_Text text = Host.Text(host.Hit(150, Crit | Resisted));
             Assert.Equal("<size=70%>CRIT!</size>\n150", text.text);
@@ -62,7 +62,7 @@ public class CodeStyleTests
     [Fact]
     public void HitAtRatioTimesTheRecentMeanIsStrong()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             for (int i = 0; i < 20; i++) Assert.Equal(FontStyles.Bold, Host.Text(host.Hit(10)).fontStyle);
             TMP_Text text = Host.Text(host.Hit(20));
@@ -74,7 +74,7 @@ public class CodeStyleTests
     [Fact]
     public void FlagsPickTheKindInPriorityOrder()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             // DoT picks only elements, spirit first; player and physical bits don't count.
             Host.AssertColour(0.94f, 0.96f, 1f, Host.Text(host.Hit(10, Dot | Spirit | Poison, player: true)).color);
@@ -97,7 +97,7 @@ public class CodeStyleTests
     [Fact]
     public void NumberBehindTheCameraHidesAndComesBack()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             GameObject number = host.Hit(10);
             host.CameraObject.transform.position = new Vector3(0f, 0f, 20f);
@@ -112,7 +112,7 @@ public class CodeStyleTests
     [Fact]
     public void PastTheCapOf120TheOldestNumberIsRetired()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             GameObject oldest = host.Hit(1, player: true);
             for (int i = 2; i <= 120; i++) host.Hit(i, player: true);
@@ -126,7 +126,7 @@ public class CodeStyleTests
     [Fact]
     public void DotEnvironmentAndIncomingHitsAreNeverStrongByTheWindow()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             for (int i = 0; i < 20; i++) host.Hit(10);
             Assert.Equal(30f * 1.4625f, Host.Text(host.Hit(100, Dot)).fontSize, 0.001f);
@@ -141,7 +141,7 @@ public class CodeStyleTests
     [Fact]
     public void LifetimesFollowDurationAndKind()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             Plugin.Duration.Value = 2.4f;
             GameObject plain = host.Hit(10), crit = host.Hit(10, Crit);
@@ -159,7 +159,7 @@ public class CodeStyleTests
     [Fact]
     public void WithoutCameraNumbersHoldAndWithoutTemplateNoneShows()
     {
-        using (Host host = new Host())
+        using (Host host = new Host(bundles: false))
         {
             GameObject number = host.Hit(10);
             host.Frames(1);

@@ -19,7 +19,8 @@ internal sealed class Host : IDisposable
     public readonly Plugin Plugin;
     private readonly GameObject _template = new GameObject("WorldText");
 
-    public Host()
+    /// <summary>Without bundles, MaxBundleCount 0 leaves every number to the code style.</summary>
+    public Host(bool bundles = true)
     {
         // The loader starts the plug-in once a run; each test starts it afresh, so its patch is
         // taken off first.
@@ -30,6 +31,7 @@ internal sealed class Host : IDisposable
         Game.m_worldTextBase = _template;
         Game.m_largeFontSize = 20f;
         Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+        if (!bundles) Plugin.MaxBundleCount.Value = 0;
         EngineLoop.Frame(0f);
     }
 
@@ -42,6 +44,8 @@ internal sealed class Host : IDisposable
     }
 
     public static TMP_Text Text(GameObject number) { return number.GetComponent<TMP_Text>(); }
+    public static TMP_Text Text(GameObject number, string node) { return number.transform.Find(node).GetComponent<TMP_Text>(); }
+    public static bool Shown(GameObject number, string node) { return number.transform.Find(node).gameObject.activeSelf; }
 
     /// <summary>The active numbers under DamageText.</summary>
     public List<GameObject> Live()
