@@ -24,11 +24,7 @@ namespace UnityEngine
             copy.transform.localScale = original.transform.localScale;
             copy.transform.SetParent(parent);
             foreach (Component c in original._components)
-                if (!(c is Transform))
-                {
-                    Component clone = (Component)c.MemberwiseClone();
-                    copy.Attach(clone);
-                }
+                if (!(c is Transform)) copy.Attach((Component)c.MemberwiseClone());
             for (int i = 0; i < original.transform.childCount; i++)
                 Instantiate(original.transform.GetChild(i).gameObject, copy.transform);
             return copy;
