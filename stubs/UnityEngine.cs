@@ -237,13 +237,13 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
+        private readonly Dictionary<string, float> _floats;
         public Shader shader;
 
         public Material(Shader shader)
         {
             this.shader = shader;
-            foreach (string p in shader._floatProperties) _floats[p] = 0f;
+            _floats = shader._floatProperties.ToDictionary(p => p, p => 0f);
         }
 
         public Material(Material source)
