@@ -114,12 +114,12 @@ namespace CaptainCombatDamage
             if (!Has(prefabName)) return null;
             Stack<BundleInstance> pool;
             // Pooled instances whose GameObject was destroyed, or that lost their Number text, are
-            // thrown away while popping.
+            // thrown away while popping. A kept one moves under the parent asked for now.
             if (_pool.TryGetValue(prefabName, out pool))
                 while (pool.Count > 0)
                 {
                     BundleInstance r = pool.Pop();
-                    if (r.Go != null && r.Number != null) return r;
+                    if (r.Go != null && r.Number != null) { r.Go.transform.SetParent(parent); return r; }
                 }
 
             // A fresh instance starts inactive. The caller activates it only after configuring it.

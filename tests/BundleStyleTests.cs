@@ -25,6 +25,14 @@ public class BundleStyleTests
             host.Frames(110);
             Assert.False(number.activeSelf);
             Assert.Same(number, host.Hit(150, Crit));
+
+            // A DamageText that comes up while the old one lingers takes the pooled number over.
+            host.Frames(110);
+            DamageText other = new GameObject("DamageText").AddComponent<DamageText>();
+            other.m_worldTextBase = host.Game.m_worldTextBase;
+            other.ShowText(0, new Vector3(0f, 0f, 10f), 150, (Hit.HitType)Crit, false);
+            Assert.Same(number.transform, other.transform.GetChild(0));
+            UnityEngine.Object.Destroy(other.gameObject);
         }
     }
 
