@@ -163,16 +163,16 @@ namespace CaptainCombatDamage
 
         private static Kind PickKind(int flags, bool targetIsPlayer)
         {
-            // With bit 256 (DoT), only element kinds are picked, and crit, player and physical
-            // bits are ignored. The first matching check wins.
+            // With bit 256 (DoT), only element kinds are picked, else Dot, and crit, player and
+            // physical bits are ignored. The first matching check wins.
             if ((flags & (1 << 8)) != 0)
             {
-                // 256: only element kinds are picked here
+                // 256: only element kinds, or Dot, are picked here
                 if ((flags & (1 << 23)) != 0) return Kind.Spirit;    // 8388608 Spirit
                 if ((flags & (1 << 11)) != 0) return Kind.Poison;    // 2048 Poison
                 if ((flags & (1 << 12)) != 0) return Kind.Fire;      // 4096 Fire
-                if ((flags & (1 << 13)) != 0) return Kind.Frost;     // 8192 Frost
-                return Kind.Normal;
+                if ((flags & (1 << 15)) != 0) return Kind.Frost;     // 32768 Frost
+                return Kind.Dot;
             }
             // Priority outside DoT is crit, then player-targeted, then elements, then physical
             // types.

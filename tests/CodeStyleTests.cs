@@ -8,7 +8,7 @@ using Xunit;
 public class CodeStyleTests
 {
     private const int Crit = 1 << 2, Resisted = 1 << 19, Dot = 1 << 8, Env = 1 << 9;
-    private const int Poison = 1 << 11, Fire = 1 << 12, DotFrost = 1 << 13, Lightning = 1 << 14, Frost = 1 << 15;
+    private const int Poison = 1 << 11, Fire = 1 << 12, Lightning = 1 << 14, Frost = 1 << 15;
     private const int Blunt = 1 << 16, Pierce = 1 << 17, Slash = 1 << 18, Spirit = 1 << 23;
 
     [Fact]
@@ -76,12 +76,12 @@ public class CodeStyleTests
     {
         using (Host host = new Host(bundles: false))
         {
-            // DoT picks only elements, spirit first; player and physical bits don't count.
+            // DoT picks only elements, spirit first, else its own grey; player and physical bits don't count.
             Host.AssertColour(0.94f, 0.96f, 1f, Host.Text(host.Hit(10, Dot | Spirit | Poison, player: true)).color);
-            Host.AssertColour(0.35f, 0.90f, 0.20f, Host.Text(host.Hit(10, Dot | Poison | Fire | DotFrost)).color);
-            Host.AssertColour(1f, 0.22f, 0.10f, Host.Text(host.Hit(10, Dot | Fire | DotFrost)).color);
-            Host.AssertColour(0.29f, 0.63f, 0.96f, Host.Text(host.Hit(10, Dot | DotFrost | Lightning)).color);
-            Host.AssertColour(0.78f, 0.86f, 1f, Host.Text(host.Hit(10, Dot | Pierce)).color);
+            Host.AssertColour(0.35f, 0.90f, 0.20f, Host.Text(host.Hit(10, Dot | Poison | Fire | Frost)).color);
+            Host.AssertColour(1f, 0.22f, 0.10f, Host.Text(host.Hit(10, Dot | Fire | Frost)).color);
+            Host.AssertColour(0.29f, 0.63f, 0.96f, Host.Text(host.Hit(10, Dot | Frost | Lightning)).color);
+            Host.AssertColour(0.50f, 0.51f, 0.55f, Host.Text(host.Hit(10, Dot | Pierce)).color);
             // Elsewhere crit, then the player, then elements, then physical types.
             Host.AssertColour(1f, 0.5f, 0f, Host.Text(host.Hit(10, Crit | Lightning, player: true)).color);
             Host.AssertColour(1f, 0.25f, 0.2f, Host.Text(host.Hit(10, Lightning | Fire, player: true)).color);
