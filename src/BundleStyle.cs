@@ -145,8 +145,9 @@ namespace CaptainCombatDamage
             // Fade order is backdrop, fx, accent, icon. A missing node leaves a null slot, which
             // ApplyOpacity skips.
             b.Fade = new CanvasGroup[] { AddGroup(Find(go, "Backdrop")), AddGroup(b.Fx), AddGroup(b.Accent), AddGroup(Find(go, "Icon")) };
-            // An instance without a Number text can't show a value. The null result sends the
-            // caller to the code style.
+            // An instance without a Number text can't show a value, so it is destroyed. The null
+            // result sends the caller to the code style.
+            if (b.Number == null) UnityEngine.Object.Destroy(go);
             return b.Number == null ? null : b;
         }
 
