@@ -474,7 +474,7 @@ namespace CaptainCombatDamage
             switch (e.Kind)
             {
                 case Kind.Poison: // wavy float-up: sine sway
-                    offset = new Vector2(Mathf.Sin(e.Phase + t * 9f) * 10f * 1f, 10.5f + 45f * t);
+                    offset = new Vector2(Mathf.Sin(e.Phase + t * 9f) * 10f, 10.5f + 45f * t);
                     return;
                 case Kind.Fire: // flicker: rapid shake, fast rise, slight swell
                     offset = new Vector2(Mathf.Sin(e.Phase + t * 40f) * 4f, 7f + 90f * t);
