@@ -126,7 +126,7 @@ namespace CaptainCombatDamage
         {
             // Flags 1, 2 and 4 (crit) are always strong. They are checked before any value test
             // and never enter the window.
-            if ((flags & (1 | 4 | 2)) != 0) return true;
+            if ((flags & (1 | 2 | 4)) != 0) return true;
             if (dotOrEnv || targetIsPlayer || value <= 0f) return false; // incoming never "strong"; drowning excluded
             // Needs at least 5 samples. Example: window mean 40 with StrongHitRatio 2 makes hits
             // of 80 or more strong.
