@@ -97,7 +97,7 @@ namespace CaptainCombatDamage
         private readonly Stack<Entry> _pool = new Stack<Entry>();
         private int _bundleCount;
 
-        /// <summary>Entry point from the harmony patch: builds and animates one floating number.
+        /// <summary>Entry point from the Harmony patch: builds and animates one floating number.
         /// flags use the real Hit.HitType enum values (passed as ints to avoid an assembly reference).</summary>
         public static void Show(Vector3 pos, string text, float value, int flags, int baseType, bool targetIsPlayer)
         {
@@ -425,7 +425,7 @@ namespace CaptainCombatDamage
             return e;
         }
 
-        // Slightly saturated, full-brightness copy for the codebase strong numbers.
+        // Slightly saturated, full-brightness copy for the code-style strong numbers.
         private static Color Vivid(Color c)
         {
             Color.RGBToHSV(c, out float h, out float s, out float v);
